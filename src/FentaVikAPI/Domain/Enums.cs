@@ -1,0 +1,10 @@
+namespace FentaVikAPI.Domain.Enums
+{
+    public enum ApplicationTypes
+    {
+        Word,
+        Excel,
+        PowerPoint,
+        Outlook
+    }
+}
