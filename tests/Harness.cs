@@ -53,7 +53,7 @@ namespace TalnoTix.Tests
     }
 
     /// <summary>
-    /// Answers dialogs as a user would, from Application.Idle: each step waits for an open form whose
+    /// Answers dialogs as a user would, from Application.Idle: each step waits until the last open form's
     /// caption starts with its text, then acts on it. Dispose checks that every step was taken.
     /// </summary>
     public sealed class Ui : IDisposable
@@ -61,6 +61,7 @@ namespace TalnoTix.Tests
         private readonly Queue<(string Caption, Action<Form> Act)> steps;
         private readonly Stopwatch watch = Stopwatch.StartNew();
         private readonly Timer timer = new Timer { Interval = 100 };
+        private string seen;
 
         public Ui(params (string Caption, Action<Form> Act)[] answers)
         {
@@ -78,15 +79,16 @@ namespace TalnoTix.Tests
                 return;
             }
             if (steps.Count == 0) return;
-            var form = forms.LastOrDefault(f => f.Text.StartsWith(steps.Peek().Caption));
-            if (form != null) steps.Dequeue().Act(form);
+            var form = forms.LastOrDefault();
+            seen = form == null ? seen : form.Text + ": " + string.Join(" ", All(form).Select(c => c.Text));
+            if (form != null && form.Text.StartsWith(steps.Peek().Caption)) steps.Dequeue().Act(form);
         }
 
         public void Dispose()
         {
             Application.Idle -= OnIdle;
             timer.Dispose();
-            Assert.True(steps.Count == 0, "Dialog not answered: " + (steps.Count > 0 ? steps.Peek().Caption : ""));
+            Assert.True(steps.Count == 0, "Dialog not answered: " + (steps.Count > 0 ? steps.Peek().Caption : "") + ", last seen " + seen);
         }
 
         public static T Find<T>(Control root, Func<T, bool> match = null) where T : Control

@@ -1,0 +1,127 @@
+using System.IO;
+using System.Text;
+using FentaVikAPI.Domain.Enums;
+using FentaVikAPI.Domain.Office;
+using FentaVikAPI.Helpers;
+using FentaVikResources.Properties;
+using OfficeStandIn;
+using TalnoTix.Business;
+using Xunit;
+
+namespace TalnoTix.Tests
+{
+    /// <summary>
+    /// The document events, hooked to the Office stand-in as an add-in hooks them.
+    /// </summary>
+    public class EventTests : TestBase
+    {
+        private readonly Application office = new Application();
+        private readonly LA_AppContext context;
+        private Entry appEntry;
+
+        public EventTests()
+        {
+            context = SignedIn();
+            office.DocumentBeforeSave += (Document d, ref bool saveAsUi, ref bool cancel) => DocumentManager.ApplicationDocumentBeforeSave(d, ref saveAsUi, ref cancel, ApplicationTypes.Word, appEntry, context);
+            office.DocumentOpen += d => appEntry = DocumentManager.ApplicationDocumentOpen(d, office.Documents, ApplicationTypes.Word, "", context);
+        }
+
+        /// <summary>
+        /// A document on the server at version 1, open and tagged.
+        /// </summary>
+        private Document Tagged(string name)
+        {
+            string path = Path.Combine(Folder, name);
+            File.WriteAllText(path, "first text");
+            var doc = office.Documents.Open(path);
+            Assert.Null(appEntry);
+            appEntry = ApiHelper.AddAttachment(context.UserInfo.Id, name, "f1", "nb1", File.ReadAllBytes(path));
+            DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, appEntry, context, ApplicationTypes.Word);
+            return doc;
+        }
+
+        private int ServerVersion(string entryId)
+        {
+            return ApiHelper.GetEntryInfo(context.UserInfo.Id, entryId).Version;
+        }
+
+        [Fact]
+        public void SavingBackUploadsOnYesOnly()
+        {
+            var doc = Tagged("Back.docx");
+            doc.Text += " and more";
+            context.IsFileSave = true;
+            using (new Ui((Resources.SaveDocumentCaption, f => Ui.Click(f, "Yes")), (Resources.SavedInfoCaption, f => Ui.Click(f, "OK"))))
+            {
+                doc.Save();
+            }
+            Assert.Equal(2, ServerVersion(appEntry.EId));
+            Assert.Equal(2, XmlHelper.GetFentaVik(doc).Version);
+
+            context.IsFileSave = true;
+            using (new Ui((Resources.SaveDocumentCaption, f => Ui.Click(f, "No"))))
+            {
+                doc.Save();
+            }
+            Assert.Equal(2, ServerVersion(appEntry.EId));
+        }
+
+        [Fact]
+        public void SavesThatAreNotAnExplicitSaveBackUploadNothing()
+        {
+            var doc = Tagged("Quiet.docx");
+            bool saveAsUi = true, cancel = false;
+            doc.Save();
+            context.IsFileSave = true;
+            DocumentManager.ApplicationDocumentBeforeSave(doc, ref saveAsUi, ref cancel, ApplicationTypes.Word, appEntry, context);
+            Assert.False(context.IsFileSave);
+
+            saveAsUi = false;
+            context.IsFileSave = context.IsSilentSave = true;
+            DocumentManager.ApplicationDocumentBeforeSave(doc, ref saveAsUi, ref cancel, ApplicationTypes.Word, appEntry, context);
+            context.IsSilentSave = false;
+
+            context.IsFileSave = true;
+            using (new Ui(("Info", f => Ui.Click(f, "OK"))))
+            {
+                DocumentManager.ApplicationDocumentBeforeSave(doc, ref saveAsUi, ref cancel, ApplicationTypes.Word, new Entry { IsReadOnly = true }, context);
+            }
+            Assert.Equal(1, ServerVersion(appEntry.EId));
+        }
+
+        [Fact]
+        public void OpeningAnOlderCopyOffersTheNewerVersion()
+        {
+            var doc = Tagged("Older.docx");
+            ApiHelper.UpdateAttachment(context.UserInfo.Id, "Older.docx", appEntry.EId, new byte[0]);
+            doc.Close();
+            using (new Ui((Resources.UpdateVersionQuestionCaption, f => Ui.Click(f, "No"))))
+            {
+                office.Documents.Open(doc.FullName).Close();
+            }
+            Assert.Equal(2, appEntry.Version);
+
+            context.IsSilentOpen = true;
+            appEntry = null;
+            office.Documents.Open(doc.FullName);
+            Assert.Equal(2, appEntry.Version);
+        }
+
+        [Fact]
+        public void ReloadReplacesTheFileWithTheServersVersion()
+        {
+            var doc = Tagged("Reload.docx");
+            var newer = ApiHelper.UpdateAttachment(context.UserInfo.Id, "Reload.docx", appEntry.EId, Encoding.UTF8.GetBytes("server text"));
+            bool silentDuringOpen = false;
+            office.DocumentOpen += d => silentDuringOpen = context.IsSilentOpen;
+
+            DocumentManager.DowloadUpdatedDocument(newer, doc.FullName, doc, office.Documents, ApplicationTypes.Word, "", context);
+            var reopened = office.Documents.Item(doc.FullName);
+            Assert.NotSame(doc, reopened);
+            Assert.Equal("server text", reopened.Text);
+            Assert.Equal(2, XmlHelper.GetFentaVik(reopened).Version);
+            Assert.True(silentDuringOpen);
+            Assert.False(context.IsSilentOpen);
+        }
+    }
+}
