@@ -74,13 +74,16 @@ namespace TalnoTix.Business
                 CheckUserId(appContext);
                 if (appContext.UserInfo != null)
                 {
-                    var open = new Open(entry, appContext.UserInfo);
+                    // A modal dialog is not disposed when it closes, so it is disposed here.
+                    using (var open = new Open(entry, appContext.UserInfo))
+                    {
                     open.ApplicationType = applicationType;
                     if (open.ShowDialog() == DialogResult.OK)
                     {
                         entry = open.SelectedEntry;
                         filePath = open.FilePath;
                         return entry;
+                    }
                     }
                 }
             }
@@ -111,7 +114,8 @@ namespace TalnoTix.Business
                 if (appContext.UserInfo != null)
                 {
                     string fileName = Path.GetFileNameWithoutExtension(activeDocument.Name); 
-                    var saveAsForm = new SaveAs(appEntry, appContext);
+                    using (var saveAsForm = new SaveAs(appEntry, appContext))
+                    {
                     saveAsForm.ApplicationType = application;
                     saveAsForm.ActiveDocument = activeDocument;
                     saveAsForm.NewFileName = fileName;                   
@@ -126,6 +130,7 @@ namespace TalnoTix.Business
                         AddOrUpdateCustomXmlAndSaveDocument(activeDocument, appEntry, appContext, application);
 
                         entry = appEntry;
+                    }
                     }
                 }
 

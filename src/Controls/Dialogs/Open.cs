@@ -61,6 +61,7 @@ namespace TalnoTix.Controls.Dialogs
 
         private void InitializeComponent()
         {
+            ClientSize = new Size(874, 660);
             panel1 = new Panel { Name = "panel1", Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right, Location = new Point(0, 0), Size = new Size(874, 616) };
             buttonOpen = new Button { Name = "buttonOpen", Text = "Open", Enabled = false, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Location = new Point(705, 627), Size = new Size(75, 23) };
             buttonOpen.Click += new EventHandler(ButtonOpenClick);
@@ -68,7 +69,6 @@ namespace TalnoTix.Controls.Dialogs
             Controls.AddRange(new Control[] { panel1, buttonOpen, buttonCancel });
             AcceptButton = buttonOpen;
             CancelButton = buttonCancel;
-            ClientSize = new Size(874, 660);
             Name = "Open";
             StartPosition = FormStartPosition.CenterParent;
             Text = "Open";
