@@ -4,7 +4,6 @@ using FentaVikAPI.Domain.Enums;
 using FentaVikAPI.Domain.Office;
 using FentaVikAPI.Domain.Xml;
 using FentaVikResources.Properties;
-using OfficeStandIn;
 using TalnoTix.Business;
 using Xunit;
 
@@ -12,15 +11,6 @@ namespace TalnoTix.Tests
 {
     public class DocumentTests : TestBase
     {
-        private readonly Application office = new Application();
-
-        private Document NewDocument(string name)
-        {
-            string path = Path.Combine(Folder, name);
-            File.WriteAllText(path, "text of " + name);
-            return office.Documents.Open(path);
-        }
-
         private static Entry Entry(int version)
         {
             return new Entry { EId = "e42", Version = version, UpdatedAt = new DateTime(2026, 12, 1) };
@@ -32,7 +22,7 @@ namespace TalnoTix.Tests
             var doc = NewDocument("Report.docx");
             var context = new LA_AppContext();
             bool silentDuringSave = false;
-            office.DocumentBeforeSave += (Document d, ref bool saveAsUi, ref bool cancel) => silentDuringSave = context.IsSilentSave;
+            Office.DocumentBeforeSave += (OfficeStandIn.Document d, ref bool saveAsUi, ref bool cancel) => silentDuringSave = context.IsSilentSave;
 
             Assert.True(DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, Entry(1), context, ApplicationTypes.Word));
             Assert.True(DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, Entry(2), context, ApplicationTypes.Word));
@@ -40,9 +30,9 @@ namespace TalnoTix.Tests
             Assert.False(context.IsSilentSave);
 
             doc.Close();
-            var reopened = office.Documents.Open(doc.FullName);
+            var reopened = Office.Documents.Open(doc.FullName);
             Assert.Equal(1, reopened.CustomXMLParts.SelectByNamespace(FentaVik.Namespace).Count);
-            Assert.Equal("text of Report.docx", reopened.Text);
+            Assert.Equal("draft", reopened.Text);
             Assert.False(DocumentManager.GetSaveAsEnabled(reopened, Entry(2)));
             reopened.Text += "!";
             Assert.True(DocumentManager.GetSaveAsEnabled(reopened, Entry(2)));
@@ -58,7 +48,7 @@ namespace TalnoTix.Tests
             Assert.True(DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, Entry(1), context, ApplicationTypes.PowerPoint));
             Assert.False(context.IsBeforeClose);
             Assert.False(doc.Saved);
-            Assert.Equal("text of Slides.pptx", File.ReadAllText(doc.FullName));
+            Assert.Equal("draft", File.ReadAllText(doc.FullName));
         }
 
         [Fact]
@@ -70,26 +60,26 @@ namespace TalnoTix.Tests
             DocumentManager.DetachFromFentaVik(doc);
             doc.Save();
             doc.Close();
-            Assert.Equal(0, office.Documents.Open(doc.FullName).CustomXMLParts.SelectByNamespace(FentaVik.Namespace).Count);
+            Assert.Equal(0, Office.Documents.Open(doc.FullName).CustomXMLParts.SelectByNamespace(FentaVik.Namespace).Count);
         }
 
         [Fact]
         public void CaptionCarriesThePrefixOnlyForTaggedDocuments()
         {
             var doc = NewDocument("Report.docx");
-            office.ActiveWindow.Caption = "Report.docx";
-            DocumentManager.UpdateWindowCaption(office, doc, "", ApplicationTypes.Word);
-            Assert.Equal("Report.docx", office.ActiveWindow.Caption);
+            Office.ActiveWindow.Caption = "Report.docx";
+            DocumentManager.UpdateWindowCaption(Office, doc, "", ApplicationTypes.Word);
+            Assert.Equal("Report.docx", Office.ActiveWindow.Caption);
 
             DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, Entry(1), new LA_AppContext(), ApplicationTypes.Word);
-            DocumentManager.UpdateWindowCaption(office, doc, "", ApplicationTypes.Word);
-            Assert.Equal(Resources.ApplicationCaption + ": Report.docx", office.ActiveWindow.Caption);
-            DocumentManager.UpdateWindowCaption(office, doc, "", ApplicationTypes.PowerPoint);
-            Assert.Equal(Resources.ApplicationCaption + ": Report.docx", office.Caption);
+            DocumentManager.UpdateWindowCaption(Office, doc, "", ApplicationTypes.Word);
+            Assert.Equal(Resources.ApplicationCaption + ": Report.docx", Office.ActiveWindow.Caption);
+            DocumentManager.UpdateWindowCaption(Office, doc, "", ApplicationTypes.PowerPoint);
+            Assert.Equal(Resources.ApplicationCaption + ": Report.docx", Office.Caption);
 
             DocumentManager.DetachFromFentaVik(doc);
-            DocumentManager.UpdateWindowCaption(office, doc, "", ApplicationTypes.Word);
-            Assert.Equal("Report.docx", office.ActiveWindow.Caption);
+            DocumentManager.UpdateWindowCaption(Office, doc, "", ApplicationTypes.Word);
+            Assert.Equal("Report.docx", Office.ActiveWindow.Caption);
         }
 
         [Fact]
@@ -98,15 +88,15 @@ namespace TalnoTix.Tests
             var book = NewDocument("Budget.xlsx");
             var doc = NewDocument("Notes.docx");
 
-            Assert.Same(book, DocumentManager.ExistingDocument(Path.Combine(Folder, "other", "Budget.xlsx"), office.Documents, ApplicationTypes.Excel));
-            Assert.Same(doc, DocumentManager.ExistingDocument(doc.FullName, office.Documents, ApplicationTypes.Word));
-            Assert.Null(DocumentManager.ExistingDocument(Path.Combine(Folder, "other", "Notes.docx"), office.Documents, ApplicationTypes.Word));
+            Assert.Same(book, DocumentManager.ExistingDocument(Path.Combine(Folder, "other", "Budget.xlsx"), Office.Documents, ApplicationTypes.Excel));
+            Assert.Same(doc, DocumentManager.ExistingDocument(doc.FullName, Office.Documents, ApplicationTypes.Word));
+            Assert.Null(DocumentManager.ExistingDocument(Path.Combine(Folder, "other", "Notes.docx"), Office.Documents, ApplicationTypes.Word));
 
             DocumentManager.ActivateDocument(book, ApplicationTypes.Excel);
-            Assert.Same(book, office.ActiveDocument);
+            Assert.Same(book, Office.ActiveDocument);
             DocumentManager.ActivateDocument(null, ApplicationTypes.Excel);
             DocumentManager.ActivateDocument(doc, ApplicationTypes.Word);
-            Assert.Same(book, office.ActiveDocument);
+            Assert.Same(book, Office.ActiveDocument);
         }
     }
 }

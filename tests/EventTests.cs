@@ -15,15 +15,14 @@ namespace TalnoTix.Tests
     /// </summary>
     public class EventTests : TestBase
     {
-        private readonly Application office = new Application();
         private readonly LA_AppContext context;
         private Entry appEntry;
 
         public EventTests()
         {
             context = SignedIn();
-            office.DocumentBeforeSave += (Document d, ref bool saveAsUi, ref bool cancel) => DocumentManager.ApplicationDocumentBeforeSave(d, ref saveAsUi, ref cancel, ApplicationTypes.Word, appEntry, context);
-            office.DocumentOpen += d => appEntry = DocumentManager.ApplicationDocumentOpen(d, office.Documents, ApplicationTypes.Word, "", context);
+            Office.DocumentBeforeSave += (Document d, ref bool saveAsUi, ref bool cancel) => DocumentManager.ApplicationDocumentBeforeSave(d, ref saveAsUi, ref cancel, ApplicationTypes.Word, appEntry, context);
+            Office.DocumentOpen += d => appEntry = DocumentManager.ApplicationDocumentOpen(d, Office.Documents, ApplicationTypes.Word, "", context);
         }
 
         /// <summary>
@@ -31,11 +30,9 @@ namespace TalnoTix.Tests
         /// </summary>
         private Document Tagged(string name)
         {
-            string path = Path.Combine(Folder, name);
-            File.WriteAllText(path, "first text");
-            var doc = office.Documents.Open(path);
+            var doc = NewDocument(name);
             Assert.Null(appEntry);
-            appEntry = ApiHelper.AddAttachment(context.UserInfo.Id, name, "f1", "nb1", File.ReadAllBytes(path));
+            appEntry = ApiHelper.AddAttachment(context.UserInfo.Id, name, "f1", "nb1", File.ReadAllBytes(doc.FullName));
             DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, appEntry, context, ApplicationTypes.Word);
             return doc;
         }
@@ -97,13 +94,13 @@ namespace TalnoTix.Tests
             doc.Close();
             using (new Ui((Resources.UpdateVersionQuestionCaption, f => Ui.Click(f, "No"))))
             {
-                office.Documents.Open(doc.FullName).Close();
+                Office.Documents.Open(doc.FullName).Close();
             }
             Assert.Equal(2, appEntry.Version);
 
             context.IsSilentOpen = true;
             appEntry = null;
-            office.Documents.Open(doc.FullName);
+            Office.Documents.Open(doc.FullName);
             Assert.Equal(2, appEntry.Version);
         }
 
@@ -113,10 +110,10 @@ namespace TalnoTix.Tests
             var doc = Tagged("Reload.docx");
             var newer = ApiHelper.UpdateAttachment(context.UserInfo.Id, "Reload.docx", appEntry.EId, Encoding.UTF8.GetBytes("server text"));
             bool silentDuringOpen = false;
-            office.DocumentOpen += d => silentDuringOpen = context.IsSilentOpen;
+            Office.DocumentOpen += d => silentDuringOpen = context.IsSilentOpen;
 
-            DocumentManager.DowloadUpdatedDocument(newer, doc.FullName, doc, office.Documents, ApplicationTypes.Word, "", context);
-            var reopened = office.Documents.Item(doc.FullName);
+            DocumentManager.DowloadUpdatedDocument(newer, doc.FullName, doc, Office.Documents, ApplicationTypes.Word, "", context);
+            var reopened = Office.Documents.Item(doc.FullName);
             Assert.NotSame(doc, reopened);
             Assert.Equal("server text", reopened.Text);
             Assert.Equal(2, XmlHelper.GetFentaVik(reopened).Version);

@@ -23,12 +23,19 @@ namespace TalnoTix.Tests
         private static readonly int port = StartServer();
 
         protected readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "talnotix-" + Guid.NewGuid())).FullName;
+        protected readonly OfficeStandIn.Application Office = new OfficeStandIn.Application();
 
         protected TestBase()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
             ConfigHelper.ServerAddress = "http://127.0.0.1:" + port + "/";
             ConfigHelper.TempDocumentsPath = Path.Combine(Folder, "documents");
+        }
+
+        protected OfficeStandIn.Document NewDocument(string name)
+        {
+            File.WriteAllText(Path.Combine(Folder, name), "draft");
+            return Office.Documents.Open(Path.Combine(Folder, name));
         }
 
         private static int StartServer()

@@ -12,19 +12,11 @@ namespace TalnoTix.Tests
 {
     public class SaveAsTests : TestBase
     {
-        private readonly OfficeStandIn.Application office = new OfficeStandIn.Application();
         private readonly LA_AppContext context;
 
         public SaveAsTests()
         {
             context = SignedIn();
-        }
-
-        private OfficeStandIn.Document NewDocument(string name)
-        {
-            string path = Path.Combine(Folder, name);
-            File.WriteAllText(path, "draft");
-            return office.Documents.Open(path);
         }
 
         private int CountInLetters(string fileName)
@@ -87,7 +79,7 @@ namespace TalnoTix.Tests
         [Fact]
         public void InvalidNameIsRefusedAndANewDocumentTakesTheDefaultExtension()
         {
-            var doc = office.Documents.Add();
+            var doc = Office.Documents.Add();
             Entry entry;
             using (new Ui(("Save As", f => { Ui.SelectFolder(f, "Letters"); Ui.Type(f, "textBoxName", "a/b"); Ui.Click(f, "Save"); }),
                 (Resources.SaveInvalidFileNameCaption, f => Ui.Click(f, "OK")),

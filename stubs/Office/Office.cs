@@ -68,8 +68,6 @@ namespace OfficeStandIn
             this.application = application;
         }
 
-        public int Count { get { return documents.Count; } }
-
         /// <summary>
         /// Finds an open document by its name or its full path; throws for one that is not open.
         /// </summary>
