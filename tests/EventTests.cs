@@ -32,7 +32,7 @@ namespace TalnoTix.Tests
         {
             var doc = NewDocument(name);
             Assert.Null(appEntry);
-            appEntry = ApiHelper.AddAttachment(context.UserInfo.Id, name, "f1", "nb1", File.ReadAllBytes(doc.FullName));
+            appEntry = ApiHelper.AddAttachment(context.UserInfo.Id, name, "f2", "nb1", File.ReadAllBytes(doc.FullName));
             DocumentManager.AddOrUpdateCustomXmlAndSaveDocument(doc, appEntry, context, ApplicationTypes.Word);
             return doc;
         }
