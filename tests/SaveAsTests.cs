@@ -52,6 +52,20 @@ namespace TalnoTix.Tests
             Assert.Equal(1, CountInLetters("My_report_v2_.docx"));
             Assert.Equal(Path.Combine(ConfigHelper.TempDocumentsPath, "Projects", "Letters", "My_report_v2_.docx"), doc.FullName);
             Assert.Equal(entry.EId, XmlHelper.GetFentaVik(doc).EId);
+            Assert.Equal(Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatXMLDocument, doc.FileFormat);
+        }
+
+        [Fact]
+        public void SpreadsheetIsSavedWithoutWordsFormat()
+        {
+            var doc = NewDocument("Budget.xlsx");
+            Entry entry;
+            using (new Ui(("Save As", f => { Ui.SelectFolder(f, "Letters"); Ui.Click(f, "Save"); }), ("Info", f => Ui.Click(f, "OK"))))
+            {
+                entry = DocumentManager.SaveAs(doc, ApplicationTypes.Excel, context, null);
+            }
+            Assert.Equal("Budget.xlsx", entry.AttachFileName);
+            Assert.Null(doc.FileFormat);
         }
 
         [Fact]

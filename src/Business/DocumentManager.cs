@@ -551,11 +551,11 @@ namespace TalnoTix.Business
                             return;
                         }
                         
-                        // The entry is fetched again so the upload uses the server's current
-                        // attachment name and version rather than the caller's copy.
-                        appEntry = ApiHelper.GetEntryInfo(appContext.UserInfo.Id, fentaVik.EId);
                         if (CheckingHelper.IsNotNull(appContext.UserInfo))
                         {
+                            // The entry is fetched again so the upload uses the server's current
+                            // attachment name and version rather than the caller's copy.
+                            appEntry = ApiHelper.GetEntryInfo(appContext.UserInfo.Id, fentaVik.EId);
                             try
                             {
                                 appContext.IsSilentSave = true;

@@ -140,9 +140,15 @@ namespace OfficeStandIn
             if (Application.BeforeSave(this)) Write();
         }
 
+        /// <summary>
+        /// The format code that the last SaveAs was given; null when it was given none.
+        /// </summary>
+        public object FileFormat { get; private set; }
+
         public void SaveAs(string FileName, object FileFormat = null)
         {
             FullName = System.IO.Path.GetFullPath(FileName);
+            this.FileFormat = FileFormat;
             Write();
         }
 

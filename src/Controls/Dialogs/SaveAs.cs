@@ -260,8 +260,17 @@ namespace TalnoTix.Controls.Dialogs
                     	// Both finally blocks reset IsSilentSave, so a failed save does not leave
                     	// it set.
                     	AppContext.IsSilentSave = true;
-                        var fileFormat = GetFileFormat(tempPathname);
-                        document.SaveAs(FileName: DialogHelper.OfficePath(tempPathname, ApplicationType), FileFormat: fileFormat);
+                        // Word's format codes are Word's alone; the other applications keep the
+                        // document's own format, whose extension the name keeps.
+                        if (ApplicationType == ApplicationTypes.Word)
+                        {
+                            var fileFormat = GetFileFormat(tempPathname);
+                            document.SaveAs(FileName: DialogHelper.OfficePath(tempPathname, ApplicationType), FileFormat: fileFormat);
+                        }
+                        else
+                        {
+                            document.SaveAs(FileName: DialogHelper.OfficePath(tempPathname, ApplicationType));
+                        }
                     }
                     finally
                     {
