@@ -153,8 +153,7 @@ namespace TalnoTix.Business
             {
                 //Only Excel requires filename
                 string applPath = CheckingHelper.IsExcel(application) ? Path.GetFileName(pathName) : DialogHelper.OfficePath(pathName, application);
-                dynamic doc = Documents.Item(applPath);
-                return doc;
+                return Documents.Item(applPath);
             }
             catch (Exception)
             {
@@ -183,8 +182,7 @@ namespace TalnoTix.Business
                 {                                                        
                     using(var memoryStream = ApiHelper.GetEntryAttachment(appContext.UserInfo.Id, entry.EId))
                     {
-                        var array = memoryStream.ToArray();
-                        File.WriteAllBytes(documentPath, array);                                    
+                        File.WriteAllBytes(documentPath, memoryStream.ToArray());
                     }
                 });
 
@@ -455,15 +453,13 @@ namespace TalnoTix.Business
                     // the new version.
                     if(isSilent)
                     {
-                        var array = DocumentHelper.ReadAllBytes(filePath);
-                        appEntry = ApiHelper.UpdateAttachment(appContext.UserInfo.Id, appEntry.AttachFileName, appEntry.EId, array);
+                        appEntry = ApiHelper.UpdateAttachment(appContext.UserInfo.Id, appEntry.AttachFileName, appEntry.EId, DocumentHelper.ReadAllBytes(filePath));
                     }
                     else
                     {
                         ThreadHelper.ExecuteAsyncAndShowProgressDialog(null, () =>
                         {
-                            var array = DocumentHelper.ReadAllBytes(filePath);
-                            appEntry = ApiHelper.UpdateAttachment(appContext.UserInfo.Id, appEntry.AttachFileName, appEntry.EId,  array);
+                            appEntry = ApiHelper.UpdateAttachment(appContext.UserInfo.Id, appEntry.AttachFileName, appEntry.EId, DocumentHelper.ReadAllBytes(filePath));
                         });
                     }
                     #endregion
@@ -492,16 +488,14 @@ namespace TalnoTix.Business
                 {
                     return false;
                 }
-                if (CheckingHelper.IsNull(appEntry) || CheckingHelper.IsNull(appEntry))
+                if (CheckingHelper.IsNull(appEntry))
                 {
                     return false;
                 }
 
-                var entry = appEntry;
-
                 // Only id, update time and version are stored in the document; the version is what
                 // ApplicationDocumentOpen compares against the server on the next open.
-                FentaVik fentaVik = new FentaVik { EId = entry.EId, UpdatedAt = entry.UpdatedAt, Version = entry.Version }; 
+                FentaVik fentaVik = new FentaVik { EId = appEntry.EId, UpdatedAt = appEntry.UpdatedAt, Version = appEntry.Version }; 
                 XmlHelper.AddOrUpdateFentaVik(customXmlPart, fentaVik);
                 // For PowerPoint during close the tag is written but the document is not saved
                 // here, and the one-shot IsBeforeClose flag is cleared so the next save behaves
@@ -541,9 +535,8 @@ namespace TalnoTix.Business
                 // Only tagged documents are offered an upload, and never during an internal save.
                 if (!appContext.IsSilentSave && fentaVik != null && !string.IsNullOrEmpty(fentaVik.EId))
                 {
-                    bool result = MessageBox.Show(Resources.SaveDocument, Resources.SaveDocumentCaption, 
-                        MessageBoxButtons.YesNo, MessageBoxIcon.Question)==DialogResult.Yes;
-                    if (result)
+                    if (MessageBox.Show(Resources.SaveDocument, Resources.SaveDocumentCaption, 
+                        MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
                         CheckUserId(appContext);
                         if (string.IsNullOrEmpty(fentaVik.EId))
