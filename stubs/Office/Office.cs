@@ -37,7 +37,7 @@ namespace OfficeStandIn
         public Documents Documents { get; private set; }
         public Window ActiveWindow { get; } = new Window();
         public string Caption { get; set; }
-        public object DisplayAlerts { get; set; } = true;
+        public bool DisplayAlerts { get; set; } = true;
         public Document ActiveDocument { get; set; }
 
         internal bool BeforeSave(Document doc)

@@ -320,7 +320,7 @@ namespace TalnoTix.Controls.Dialogs
                 if (CheckingHelper.IsExcel(applicationType))
                 {
                     displayAlerts = document.Application.DisplayAlerts;
-                    document.Application.DisplayAlerts = 0;
+                    document.Application.DisplayAlerts = false;
                 }
             }
             
